@@ -155,6 +155,8 @@ public class Transform : Component
 {
     internal readonly List<Transform> children = new();
     public Transform parent { get; private set; }
+    public int childCount => children.Count;
+    public Transform GetChild(int index) => children[index];
 
     /// <summary>With no layout engine every transform sits at the origin, unscaled.</summary>
     public Matrix4x4 localToWorldMatrix => Matrix4x4.identity;
