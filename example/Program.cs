@@ -111,7 +111,8 @@ internal static class Program
         Frame(0.05f);
         Print("gun");
 
-        // A tumble climb upgrade; the local player has it at level 2.
+        // A tumble climb upgrade, which the local player has at level 2. The game shows its own
+        // prompt for it, so the panel leaves the name out.
         var upgrade = Held("Item Upgrade Player Tumble Climb(Clone)", 0.5f);
         upgrade.gameObject.AddComponent<ItemUpgrade>();
         upgrade.gameObject.AddComponent<ItemUpgradePlayerTumbleClimb>();
