@@ -1,8 +1,6 @@
 /*
  * Enumerations for an item's fragility tier and kind, plus a mass band in a separate namespace.
  */
-using HarmonyLib;
-
 namespace MiteVik.HeldItemHud
 {
     internal enum FragilityTier
