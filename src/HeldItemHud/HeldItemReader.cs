@@ -111,12 +111,11 @@ internal sealed class HeldItemReader
 
         if (valuable)
         {
-            var fragilityDetector = impactDetector;
             // Both dollar values stay null until the game marks the value as set. A missing
             // detector gives NaN fragility, which maps to the Unknown tier. The weakest durability
             // preset overrides the tier with VeryFragile.
             var ready = valueReady(valuable);
-            var fragility = fragilityDetector ? fragilityDetector.fragility : float.NaN;
+            var fragility = impactDetector ? impactDetector.fragility : float.NaN;
             var durabilityPreset = valuable.durabilityPreset;
             var veryFragile = durabilityPreset && durabilityPreset.name == WeakestDurabilityPreset;
             info = HeldItemInfo.ForValuable(name, weight, fragility, veryFragile,
@@ -126,8 +125,7 @@ internal sealed class HeldItemReader
             return true;
         }
 
-        var interactionDetail = equipment;
-        var (left, right) = interactionDetail;
+        var (left, right) = equipment;
         // With no equipment text in either column, the left column shows the weight band and the
         // name is forced visible.
         if (left.Length == 0 && right.Length == 0)

@@ -162,12 +162,11 @@ internal sealed class ItemHudView : IDisposable
             hudCamera = CameraOverlay.instance.GetComponent<Camera>();
             postProcessing = CameraOverlay.instance.GetComponent<PostProcessLayer>();
         }
-        PostProcessLayer? post = postProcessing;
         // No lens settings are read when rendering in stereo, or while the post layer is inactive
         // or its bundles are not yet set up.
-        LensDistortion? lens = hudCamera && !hudCamera!.stereoEnabled && post &&
-            post!.isActiveAndEnabled && post.haveBundlesBeenInited
-            ? post.GetSettings<LensDistortion>() : null;
+        LensDistortion? lens = hudCamera && !hudCamera!.stereoEnabled && postProcessing &&
+            postProcessing!.isActiveAndEnabled && postProcessing.haveBundlesBeenInited
+            ? postProcessing.GetSettings<LensDistortion>() : null;
         var correction = new HudLensCorrection(lens);
         // The labels receive the camera's view-projection matrix only while correction is active,
         // and identity otherwise.
