@@ -63,7 +63,7 @@ public sealed class ItemHudTextTests
     [InlineData(float.PositiveInfinity, false, "Unknown")]
     [InlineData(10f, true, "VeryFragile")]
     public void FragilityTiersAndTheWeakestPresetOverride(float fragility, bool weakest, string tier) =>
-        Assert.Equal(tier, HeldItemInfo.ForValuable("Orb", 1f, fragility, weakest, null, null).Value.Fragility.ToString());
+        Assert.Equal(tier, HeldItemInfo.ForValuable("Orb", 1f, fragility, weakest, null, null).Valuable.Fragility.ToString());
 
     [Theory]
     [InlineData(0f, "Unknown")]

@@ -14,16 +14,16 @@ internal readonly struct HeldItemInfo
 {
     internal ItemKind Kind { get; }
     internal string? Name { get; }
-    internal (MassBand Weight, FragilityTier Fragility, int? Value, int? Original) Value { get; }
+    internal (MassBand Weight, FragilityTier Fragility, int? Value, int? Original) Valuable { get; }
     internal (int Projectiles, int? Damage, float? Cooldown, float? Range) Gun { get; }
     /// <summary>Type-specific rows; their meaning is decided by <see cref="Kind"/>.</summary>
-    internal (string? One, string? Two) Details { get; }
-    private HeldItemInfo(ItemKind kind, string? name, (MassBand, FragilityTier, int?, int?) value,
-        (int, int?, float?, float?) gun, (string?, string?) details = default) { Kind = kind; Name = name; Value = value; Gun = gun; Details = details; }
+    internal (string? Left, string? Right) Details { get; }
+    private HeldItemInfo(ItemKind kind, string? name, (MassBand, FragilityTier, int?, int?) valuable,
+        (int, int?, float?, float?) gun, (string?, string?) details = default) { Kind = kind; Name = name; Valuable = valuable; Gun = gun; Details = details; }
 
     /// <summary>
     /// The weakest-preset flag overrides the numeric tier, and the valuable's detail goes into the
-    /// second details slot.
+    /// right details slot.
     /// </summary>
     internal static HeldItemInfo ForValuable(string name, float weight, float fragility,
         bool isWeakestPreset, int? current, int? original, string? detail = null) =>
@@ -33,7 +33,7 @@ internal readonly struct HeldItemInfo
     internal static HeldItemInfo ForEquipment(string name, string? left, string? right) => new(ItemKind.Equipment, name, default, default, (left, right));
 
     internal bool SameAs(HeldItemInfo other) =>
-        Kind == other.Kind && Name == other.Name && Value == other.Value && Gun == other.Gun && Details == other.Details;
+        Kind == other.Kind && Name == other.Name && Valuable == other.Valuable && Gun == other.Gun && Details == other.Details;
 
     /// <summary>
     /// Ranges are 0 to below 50 Sturdy, 50 to below 80 Normal, and 80 or more Fragile, so 65 is

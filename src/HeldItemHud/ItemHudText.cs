@@ -54,7 +54,7 @@ internal static class ItemHudText
     {
         if (item.Kind == ItemKind.Valuable)
         {
-            var (band, fragility, current, original) = item.Value;
+            var (band, fragility, current, original) = item.Valuable;
             var weight = WeightLabel(band);
             var fragilityLabel = fragility switch
             {
@@ -75,7 +75,7 @@ internal static class ItemHudText
                 right = $"VALUE ({Money(current.Value)} / {Money(original.Value)})\nLOST {Money(Math.Max(0, original.Value - current.Value))}";
             // ForValuable requires a non-null name, so the null-forgiving read holds for
             // valuables.
-            return (LineBelow(item.Name!.ToUpperInvariant(), left), LineBelow(right, item.Details.Two ?? ""));
+            return (LineBelow(item.Name!.ToUpperInvariant(), left), LineBelow(right, item.Details.Right ?? ""));
         }
 
         if (item.Kind == ItemKind.Gun)
@@ -96,7 +96,7 @@ internal static class ItemHudText
         }
         // Equipment puts its first detail under the name and its second detail alone in the right
         // column.
-        return (LineBelow(item.Name?.ToUpperInvariant() ?? "", item.Details.One ?? ""), item.Details.Two ?? "");
+        return (LineBelow(item.Name?.ToUpperInvariant() ?? "", item.Details.Left ?? ""), item.Details.Right ?? "");
     }
 
     internal static string WeightLabel(MassBand weight) => weight switch

@@ -51,7 +51,7 @@ internal sealed class ItemHudView : IDisposable
         if (!panel || nativeHud != nativeCanvas)
             Create(nativeCanvas);
 
-        bool veryFragile = item.Value.Item2 == FragilityTier.VeryFragile;
+        bool veryFragile = item.Valuable.Fragility == FragilityTier.VeryFragile;
         if (!hasItem || !previous.SameAs(item))
         {
             (string itemText, string statsText) = ItemHudText.Columns(item);
