@@ -237,6 +237,7 @@ public readonly record struct Matrix4x4(System.Numerics.Matrix4x4 transposed)
 public static class Mathf
 {
     public const float PI = MathF.PI;
+    public const float Deg2Rad = PI / 180f;
     public static float Min(float a, float b) => MathF.Min(a, b);
     public static float Max(float a, float b) => MathF.Max(a, b);
     public static float Abs(float f) => MathF.Abs(f);

@@ -34,7 +34,7 @@ internal readonly struct HudLensCorrection
             lens.intensityX.value <= 0f && lens.intensityY.value <= 0f || lens.scale.value <= 0f) return;
 
         // Matches the installed shaders' Brown-Conrady coefficients (v1 / 360, then x1.6).
-        theta = 0.017453292f * Mathf.Min(160f, 1.6f * Mathf.Max(Mathf.Abs(lens.intensity.value), 1f));
+        theta = Mathf.Deg2Rad * Mathf.Min(160f, 1.6f * Mathf.Max(Mathf.Abs(lens.intensity.value), 1f));
         // For intensity -30, theta is 48 degrees (about 0.838 rad) and sigma = 2·tan(theta/2) ≈
         // 0.89.
         sigma = 2f * Mathf.Tan(theta * 0.5f);
