@@ -43,10 +43,10 @@ internal static class LobbyDiscordFeedback
         var lobby = __result.GetComponent<MenuPageLobby>();
         // If the lobby has no start button text to copy the font from, the method returns before
         // anything is created.
-        var font = lobby && lobby.startButton
+        var startLabel = lobby && lobby.startButton
             ? lobby.startButton.GetComponentInChildren<TextMeshProUGUI>(true)
             : null;
-        if (!font) return;
+        if (!startLabel) return;
 
         var holder = new GameObject(HolderName, typeof(RectTransform));
         holder.SetActive(false); // components are added before any hover can fire
@@ -82,10 +82,10 @@ internal static class LobbyDiscordFeedback
 
             var labelRect = CreateChild(row, "Label");
             var label = labelRect.gameObject.AddComponent<TextMeshProUGUI>();
-            label.font = font.font;
-            label.fontSharedMaterial = font.fontSharedMaterial;
+            label.font = startLabel.font;
+            label.fontSharedMaterial = startLabel.fontSharedMaterial;
             label.fontSize = 15f;
-            label.fontStyle = font.fontStyle;
+            label.fontStyle = startLabel.fontStyle;
             label.color = Blurple;
             label.alignment = TextAlignmentOptions.Center;
             label.raycastTarget = false;
