@@ -13,7 +13,7 @@ using UnityEngine;
 namespace MiteVik.HeldItemHud;
 
 /// <summary>
-/// A font/layout clone of the actor's objective label with lens correction and a pulsing very-fragile suffix.
+/// A font/layout clone of the game's item info label with lens correction and a pulsing very-fragile suffix.
 /// </summary>
 internal sealed class ItemHudLabel
 {
